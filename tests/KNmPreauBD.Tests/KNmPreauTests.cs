@@ -17,11 +17,6 @@ namespace KNmPreauBD.Tests
             this.servidor = servidor;
         }
 
-        private KNmPreau Ingresar()
-        {
-            return Ingresar(servidor);
-        }
-
         internal static KNmPreau Ingresar(Servidor servidor)
         {
             var preau = new KNmPreau();
@@ -44,7 +39,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void ProgramLogin_da_el_usuario_y_sin_usuario_falla_como_toda_llamada_sin_ingreso()
         {
-            using (Ingresar())
+            using (Ingresar(servidor))
             {
             }
             using (var preau = new KNmPreau())
@@ -62,7 +57,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void BuscarFechaServidor_da_la_hora_del_servidor()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Assert.InRange(preau.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
             }
@@ -71,7 +66,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AsignaEmpresa_fija_la_empresa_de_la_sesion()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 preau.AsignaEmpresa(new object[] { "E01" });
                 object datos;
@@ -83,7 +78,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void EjecutarSQL_da_las_filas_o_el_error_del_motor()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Sql(preau, "create table sql1 (a, b)");
                 Sql(preau, "insert into sql1 values (?, ?)", 1, "x");
@@ -98,7 +93,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void Generic_envia_los_datos_y_DBNull_como_texto_vacio()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 object datos;
                 Assert.Equal(2, preau.Generic(new object[] { "x", 5 }, out datos));
@@ -111,7 +106,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void ActualizarSalidas_pasa_la_falla_del_servidor_como_COMException()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 preau.ActualizarSalidas("PRG1");
                 var e = Assert.Throws<COMException>(() => preau.ActualizarSalidas(""));
@@ -122,7 +117,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void BuscarPathProgramaArreglo_da_una_ruta_por_programa()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 object rutas;
                 preau.BuscarPathProgramaArreglo(new object[] { "P1", "P2" }, "-x", "A", "ana", out rutas);
@@ -134,7 +129,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void GenerarRMT_cuenta_los_datos_no_vacios()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Assert.Equal(2, preau.GenerarRMT(new object[] { "a", "", "b" }));
             }
@@ -143,7 +138,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AS_GetProviderNames_lista_las_tablas()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Sql(preau, "create table prov1 (a)");
                 Assert.Contains("prov1", ((string)preau.AS_GetProviderNames()).Split(','));
@@ -153,7 +148,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AS_GetRecords_envia_los_parametros_y_devuelve_Params_vacio()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Sql(preau, "create table rec1 (a, b)");
                 Sql(preau, "insert into rec1 values (1, 'x'), (2, 'y')");
@@ -172,7 +167,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AS_ApplyUpdates_guarda_las_filas_y_cuenta_las_que_fallan()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Sql(preau, "create table upd1 (a primary key, b)");
                 int errores;
@@ -189,7 +184,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AS_DataRequest_envia_los_datos_y_DBNull_como_texto_vacio()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Assert.Equal("prov\ta\t1", preau.AS_DataRequest("prov", new object[] { "a", 1 }));
                 Assert.Equal("prov\t", preau.AS_DataRequest("prov", DBNull.Value));
@@ -199,7 +194,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AS_GetParams_da_las_columnas()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Sql(preau, "create table par1 (a, b)");
                 Assert.Equal("a\tb", preau.AS_GetParams("par1", ref owner));
@@ -209,7 +204,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AS_RowRequest_da_la_fila_de_la_clave()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Sql(preau, "create table row1 (a, b)");
                 Sql(preau, "insert into row1 values (1, 'x'), (2, 'y')");
@@ -220,7 +215,7 @@ namespace KNmPreauBD.Tests
         [Fact]
         public void AS_Execute_devuelve_las_filas_cambiadas_en_Params()
         {
-            using (var preau = Ingresar())
+            using (var preau = Ingresar(servidor))
             {
                 Sql(preau, "create table exe1 (a, b)");
                 Sql(preau, "insert into exe1 values (1, 'x'), (2, 'y')");
@@ -234,7 +229,7 @@ namespace KNmPreauBD.Tests
         public void Dispose_cierra_el_canal()
         {
             new KNmPreau().Dispose();
-            var preau = Ingresar();
+            var preau = Ingresar(servidor);
             preau.Dispose();
             Assert.Throws<COMException>(() => preau.BuscarFechaServidor());
         }

@@ -118,7 +118,7 @@ namespace AppServer
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Llamada("AsignaEmpresa", pDataIN);
+            Llamada("AsignaEmpresa", (object)pDataIN);
             empresa = Convert.ToString(pDataIN[0]);
         }
 
@@ -130,7 +130,7 @@ namespace AppServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Llamada("Generic", pDataIN);
+            Llamada("Generic", (object)pDataIN);
             pDataOUT = new object[] { usuario, empresa }.Concat(pDataIN).ToArray();
             return pDataIN.Length;
         }
@@ -153,13 +153,13 @@ namespace AppServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Llamada("GenerarRMT", pDataIN);
+            Llamada("GenerarRMT", (object)pDataIN);
             return pDataIN.Count(dato => !string.IsNullOrEmpty(Convert.ToString(dato)));
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Llamada("EjecutarSQL", pDataIN);
+            Llamada("EjecutarSQL", (object)pDataIN);
             try
             {
                 pDataOUT = Leer(Convert.ToString(pDataIN[0]), pDataIN.Skip(1)).ToArray<object>();

@@ -20,7 +20,7 @@ namespace KNmPreauBD
         /// Replaced by Set_Appserver on every call to it. All members fail with
         /// NullReferenceException until Set_Appserver has run.
         /// </summary>
-        private ServiceReference.IAppServerWcf com;
+        private ServiceReference.IAppServerWcf canal;
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
@@ -54,7 +54,7 @@ namespace KNmPreauBD
         {
             try
             {
-                object vObjectToReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object vObjectToReturn = canal.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (vObjectToReturn == null)
                 {
                     // A null result becomes DBNull so the COM caller receives a Null variant
@@ -72,7 +72,7 @@ namespace KNmPreauBD
                 // One retry only. Exceptions from the reconnect or the retried call leave this
                 // catch unconverted.
                 InicializaServer();
-                var ObjectToReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var ObjectToReturn = canal.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ObjectToReturn == null)
                 {
                     return DBNull.Value;
@@ -82,7 +82,7 @@ namespace KNmPreauBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                var ObjectToReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var ObjectToReturn = canal.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ObjectToReturn == null)
                 {
                     return DBNull.Value;
@@ -126,7 +126,7 @@ namespace KNmPreauBD
 
             try
             {
-                Object DataSetToReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
+                Object DataSetToReturn = canal.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                 // The ref value returned to the caller is always reset to an empty string, never
                 // the server's array.
                 Params = "";
@@ -139,14 +139,14 @@ namespace KNmPreauBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var ObjectToReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
+                var ObjectToReturn = canal.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                 Params = "";
                 return ObjectToReturn;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var ObjectToReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
+                var ObjectToReturn = canal.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                 Params = "";
                 return ObjectToReturn;
             }
@@ -174,7 +174,7 @@ namespace KNmPreauBD
 
             try
             {
-                return com.AS_DataRequest(ProviderName, ObjArray);
+                return canal.AS_DataRequest(ProviderName, ObjArray);
             }
             catch (FaultException e)
             {
@@ -183,7 +183,7 @@ namespace KNmPreauBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, ObjArray);
+                return canal.AS_DataRequest(ProviderName, ObjArray);
             }
             catch (TimeoutException e)
             {
@@ -199,7 +199,7 @@ namespace KNmPreauBD
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return canal.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -208,7 +208,7 @@ namespace KNmPreauBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return canal.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -224,7 +224,7 @@ namespace KNmPreauBD
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return canal.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -233,7 +233,7 @@ namespace KNmPreauBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return canal.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -249,7 +249,7 @@ namespace KNmPreauBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return canal.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -258,7 +258,7 @@ namespace KNmPreauBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return canal.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -274,7 +274,7 @@ namespace KNmPreauBD
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                canal.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -311,7 +311,7 @@ namespace KNmPreauBD
                 this.g_data_in = p_data_in;
                 var pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int vIntRespuesta = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int vIntRespuesta = canal.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return vIntRespuesta;
             }
@@ -358,7 +358,7 @@ namespace KNmPreauBD
             try
             {
                 object[] pDataOUTARRAY;
-                int intReturn = com.Generic(pDataINarray, out pDataOUTARRAY);
+                int intReturn = canal.Generic(pDataINarray, out pDataOUTARRAY);
                 pDataOUT = pDataOUTARRAY;
                 return intReturn;
             }
@@ -387,7 +387,7 @@ namespace KNmPreauBD
             try
             {
 
-                return com.BuscarFechaServidor();
+                return canal.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -411,7 +411,7 @@ namespace KNmPreauBD
 
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                canal.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException e)
             {
@@ -437,7 +437,7 @@ namespace KNmPreauBD
             {
                 var pDataINarray = (Object[])pArrPrograma;
                 object[] pDataOUTARRAY;
-                com.BuscarPathProgramaArreglo(pDataINarray, pStParams, pStTipUsua, pStCodUsua, out pDataOUTARRAY);
+                canal.BuscarPathProgramaArreglo(pDataINarray, pStParams, pStTipUsua, pStCodUsua, out pDataOUTARRAY);
                 pDataOUT = pDataOUTARRAY;
             }
             catch (FaultException e)
@@ -463,7 +463,7 @@ namespace KNmPreauBD
             try
             {
                 var pDataINarray = (Object[])pDataIN;
-                int intRetorno = com.GenerarRMT(pDataINarray);
+                int intRetorno = canal.GenerarRMT(pDataINarray);
                 return intRetorno;
             }
             catch (FaultException e)
@@ -489,7 +489,7 @@ namespace KNmPreauBD
             try
             {
                 var pDataINarray = (Object[])pDataIN;
-                com.AsignaEmpresa(pDataINarray);
+                canal.AsignaEmpresa(pDataINarray);
             }
             catch (FaultException e)
             {
@@ -518,7 +518,7 @@ namespace KNmPreauBD
             {
                 var pDataINarray = (Object[])pDataIN;
                 object[] pDataOUTARRAY;
-                int intRetorno = com.EjecutarSQL(pDataINarray, out pDataOUTARRAY, out pStError);
+                int intRetorno = canal.EjecutarSQL(pDataINarray, out pDataOUTARRAY, out pStError);
                 pDataOUT = pDataOUTARRAY;
                 return intRetorno;
             }
@@ -533,7 +533,7 @@ namespace KNmPreauBD
                 // scope inside a catch.
                 var pDataINarray = (Object[])pDataIN;
                 object[] pDataOUTARRAY;
-                int intRetorno = com.EjecutarSQL(pDataINarray, out pDataOUTARRAY, out pStError);
+                int intRetorno = canal.EjecutarSQL(pDataINarray, out pDataOUTARRAY, out pStError);
                 pDataOUT = pDataOUTARRAY;
                 return intRetorno;
             }
@@ -542,7 +542,7 @@ namespace KNmPreauBD
                 InicializaServer();
                 var pDataINarray = (Object[])pDataIN;
                 object[] pDataOUTARRAY;
-                int intRetorno = com.EjecutarSQL(pDataINarray, out pDataOUTARRAY, out pStError);
+                int intRetorno = canal.EjecutarSQL(pDataINarray, out pDataOUTARRAY, out pStError);
                 pDataOUT = pDataOUTARRAY;
                 return intRetorno;
             }
@@ -561,7 +561,7 @@ namespace KNmPreauBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            com = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
+            canal = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -569,18 +569,18 @@ namespace KNmPreauBD
         }
         public void Dispose()
         {
-            if (com != null)
+            if (canal != null)
             {
                 // Close on a faulted channel throws, so a faulted channel has to be aborted
                 // instead.
-                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                if (((IClientChannel)canal).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)com).Abort();
+                    ((IClientChannel)canal).Abort();
 
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    ((IClientChannel)canal).Close();
                 }
             }
         }

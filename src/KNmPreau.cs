@@ -24,8 +24,8 @@ namespace KNmPreauBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         /// <summary>
         /// Returned in place of the exception text when a session has timed out or the channel is
         /// unreachable.
@@ -42,7 +42,7 @@ namespace KNmPreauBD
         private void InicializaServer()
         {
             // A new channel is needed because a channel that has faulted cannot be reused.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -559,8 +559,8 @@ namespace KNmPreauBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_servidor = valueA;
+            this.g_puerto = valueB;
             canal = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 

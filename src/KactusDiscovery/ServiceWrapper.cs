@@ -3,16 +3,16 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Builds the client channel to the application server: a net.tcp session to
-    /// net.tcp://{valueA}:{valueB}/{contract name}, valueA being the host and valueB the port.
+    /// net.tcp://{servidor}:{puerto}/{contract name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            var address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            var address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
     }

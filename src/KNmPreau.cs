@@ -110,7 +110,7 @@ namespace KNmPreauBD
                 Params = "";
             }
             Object[] ArrParams;
-            if ((Params is object[] && !(Params is DBNull)))
+            if (Params is object[])
             {
                 // The service contract takes object[], so any non-array value is wrapped. For
                 // example, a single string "X" is sent as { "X" }.

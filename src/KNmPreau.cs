@@ -463,8 +463,7 @@ namespace KNmPreauBD
             try
             {
                 var pDataINarray = (Object[])pDataIN;
-                int intRetorno = canal.GenerarRMT(pDataINarray);
-                return intRetorno;
+                return canal.GenerarRMT(pDataINarray);
             }
             catch (FaultException e)
             {

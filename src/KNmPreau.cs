@@ -323,13 +323,13 @@ namespace KNmPreauBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -554,12 +554,16 @@ namespace KNmPreauBD
 
         /// <summary>
         /// Both values are kept so that a later reconnect rebuilds the channel to the same
-        /// endpoint. The previous channel is replaced without being closed.
+        /// endpoint. The previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_servidor = valueA;
             this.g_puerto = valueB;
+            if (canal != null)
+            {
+                ((IClientChannel)canal).Abort();
+            }
             canal = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 

@@ -1,5 +1,9 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KNmPreauBD.Tests
@@ -37,7 +41,7 @@ namespace KNmPreauBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_da_el_usuario_y_sin_usuario_falla_como_toda_llamada_sin_ingreso()
+        public void ProgramLogin_da_el_usuario_y_sin_usuario_o_sin_conexion_falla_como_toda_llamada_sin_ingreso()
         {
             using (Ingresar(servidor))
             {
@@ -51,6 +55,17 @@ namespace KNmPreauBD.Tests
                 Assert.Equal("Falta el usuario", error);
                 var e = Assert.Throws<COMException>(() => preau.BuscarFechaServidor());
                 Assert.Contains("Sesion sin ingreso", e.Message);
+            }
+            var escucha = new TcpListener(IPAddress.Loopback, 0);
+            escucha.Start();
+            using (var preau = new KNmPreau())
+            {
+                preau.Set_Appserver("127.0.0.1", ((IPEndPoint)escucha.LocalEndpoint).Port.ToString());
+                escucha.AcceptTcpClient().Close();
+                escucha.Stop();
+                object datos;
+                string error;
+                Assert.Equal(1, preau.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
             }
         }
 
@@ -226,10 +241,13 @@ namespace KNmPreauBD.Tests
         }
 
         [Fact]
-        public void Dispose_cierra_el_canal()
+        public void Dispose_y_Set_Appserver_cierran_el_canal()
         {
             new KNmPreau().Dispose();
             var preau = Ingresar(servidor);
+            var anterior = (IClientChannel)typeof(KNmPreau).GetField("canal", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(preau);
+            preau.Set_Appserver("127.0.0.1", servidor.Puerto);
+            Assert.Equal(CommunicationState.Closed, anterior.State);
             preau.Dispose();
             Assert.Throws<COMException>(() => preau.BuscarFechaServidor());
         }
